@@ -13,7 +13,6 @@ using UnityEditor;
 using UnityEditor.Lumin;
 using UnityEditor.Lumin.Packaging;
 using UnityEditor.Lumin.Utils;
-using UnityEditor.Utils;
 using UnityEngine;
 
 namespace UnityEditor.Lumin.PostProcessor.Tasks {

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using UnityEditor.Lumin.Packaging;
 using UnityEditor;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace UnityEditor.Lumin.PostProcessor.Tasks {
     class RunBuildTask : BasicTask {
