@@ -22,6 +22,7 @@ namespace Lumin.Tests
         public const string kManaged = kStagingArea + "/Data/Managed";
 
         public static readonly string Sdk = FindSdk(AppContext.BaseDirectory);
+        static readonly string s_PlayerPackage = Path.Combine(AppContext.BaseDirectory, "PlaybackEngines", "LuminSupport");
 
         public readonly string Root = Directory.CreateTempSubdirectory("lumin").FullName;
         readonly string m_OldDirectory = Directory.GetCurrentDirectory();
@@ -89,6 +90,7 @@ namespace Lumin.Tests
                 StagingAreaDataManaged = kManaged,
                 MabuStaging = kStagingArea,
                 FullyQualifiedProjectRoot = Root,
+                PlayerPackage = s_PlayerPackage,
                 PackageName = "com.example.game",
                 InstallPackageFile = Path.Combine(Root, "game.mpk"),
                 SDK = SDK.Find()
@@ -103,7 +105,7 @@ namespace Lumin.Tests
                 stagingArea = kStagingArea,
                 stagingAreaData = kStagingArea + "/Data",
                 stagingAreaDataManaged = kManaged,
-                playerPackage = Path.Combine(AppContext.BaseDirectory, "PlaybackEngines", "LuminSupport"),
+                playerPackage = s_PlayerPackage,
                 installPath = Path.Combine(Root, "game.mpk"),
                 options = options
             });
