@@ -65,9 +65,9 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
             // The clone keeps the context from holding the same array object as the default field
             // when no privileges are found.
             var permissions = kDefaultPermissions.Clone() as string[];
-            // When no used type carries a privilege attribute, the context gets only the defaults,
-            // and the engine-type privileges are not added either.
-            if (m_PrivilegeAttributes.Count > 0)
+            // When no used type carries a privilege attribute and no engine type implies one, the
+            // context gets only the defaults.
+            if (m_PrivilegeAttributes.Count > 0 || PrivilegesForEngineTypes(m_Checker).Any())
             {
                 permissions = permissions.Concat(m_PrivilegeAttributes.SelectMany(a => a.Privileges))
                     .Concat(PrivilegesForEngineTypes(m_Checker))

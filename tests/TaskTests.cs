@@ -128,7 +128,7 @@ namespace Lumin.Tests
         }
 
         [Fact]
-        public void PlatformRequirementsFallBackToTheDefaultsWhenNoAttributedTypeIsUsed()
+        public void PlatformRequirementsFallBackToTheDefaultsAndEngineTypesWhenNoAttributedTypeIsUsed()
         {
             using var project = new Project();
             Project.StageGame(typeof(UnityEngine.Microphone));
@@ -136,7 +136,7 @@ namespace Lumin.Tests
             new ExtractPlatformRequirementsTask().Execute(ctx);
 
             Assert.Equal(2u, ctx.PlatformAPILevel);
-            Assert.Equal(new[] { "LowLatencyLightwear" }, ctx.RequiredPermissions);
+            Assert.Equal(new[] { "LowLatencyLightwear", "AudioCaptureMic" }, ctx.RequiredPermissions);
         }
 
         [Fact]
