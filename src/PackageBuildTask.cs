@@ -182,8 +182,7 @@ MelreNix's mabu tool reported the following warnings during packaging:";
         }
 
         IEnumerable<string> GetPackageFileList(IEnumerable<PackageFilter> filters) {
-            foreach (var _entry in filters) {
-                var entry = _entry;
+            foreach (var entry in filters) {
                 var dir = new System.IO.DirectoryInfo(entry.Directory);
                 // Missing directories are skipped rather than treated as errors, so a build with
                 // no StreamingAssets or Plugins folder still packages.
