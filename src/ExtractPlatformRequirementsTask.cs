@@ -116,8 +116,8 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
 
         void DiscoverPrivilegeMappings()
         {
-            var privilegeLevels = GetTypesWithAttributes<UsesLuminPrivilegeAttribute>();
-            foreach (var p in privilegeLevels)
+            var privilegeTypes = GetTypesWithAttributes<UsesLuminPrivilegeAttribute>();
+            foreach (var p in privilegeTypes)
             {
                 var name = p.Key.FullName;
                 var privileges = p.Value.Select(a => a.privilege).ToArray();
@@ -134,10 +134,10 @@ namespace UnityEditor.Lumin.PostProcessor.Tasks
             {
                 // The `as T` cast yields null for attributes of other kinds, and the null filter
                 // drops them, so only types with at least one T are yielded.
-                var allLevels = Attribute.GetCustomAttributes(t).Select(a => a as T).Where(a => a != null).ToList();
-                if (allLevels.Count > 0)
+                var attributes = Attribute.GetCustomAttributes(t).Select(a => a as T).Where(a => a != null).ToList();
+                if (attributes.Count > 0)
                 {
-                    yield return new KeyValuePair<Type, List<T> >(t, allLevels);
+                    yield return new KeyValuePair<Type, List<T> >(t, attributes);
                 }
             }
         }

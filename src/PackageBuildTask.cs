@@ -121,8 +121,8 @@ MelreNix's mabu tool reported the following warnings during packaging:";
         /// staging area.
         /// </summary>
         void CopyDataToBuildsFolder(string stagingArea) {
-            var builderFolder = Unsupported.GetBaseUnityDeveloperFolder();
-            var buildFolder = System.IO.Path.Combine(builderFolder, "build");
+            var developerFolder = Unsupported.GetBaseUnityDeveloperFolder();
+            var buildFolder = System.IO.Path.Combine(developerFolder, "build");
             var luminFolder = System.IO.Path.Combine(buildFolder, "Lumin");
             EmitProgressUpdate("Move build assets to Builds folder", 0);
             var mediaFolder = System.IO.Path.Combine(luminFolder, "Media");
